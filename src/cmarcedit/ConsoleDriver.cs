@@ -643,7 +643,7 @@ namespace cmarcedit
                         }
                         if (sDestFile != "")
                         {
-                            string sDestination = sSource + "processed_files" + dirsep + System.IO.Path.GetFileNameWithoutExtension(y) + ".xml";
+                            string sDestination = sSource + "processed_files" + dirsep + System.IO.Path.GetFileNameWithoutExtension(y) + ".mrc";
                             iCount = iCount + oMnemonic.ReadXMLtoMARC(ref sDestFile, ref sDestination, ref sXMLXSLT, ref sRules, false, out iError, iMarcMaker);
                         }
                     }
