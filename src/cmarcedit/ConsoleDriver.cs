@@ -111,7 +111,6 @@ namespace cmarcedit
                     else if (args[i] == "-clean")
                     {
                         blnCleanFile = true;
-                        i++;
                     }
                     else if (args[i] == "-rules")
                     {
