@@ -1056,7 +1056,7 @@ namespace cmarcedit
 
         private static string AppPath()
         {
-            string sAppPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
+            string sAppPath = Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 
             if (sAppPath.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
             {
