@@ -28,14 +28,16 @@ namespace meedit60
         // The label of a heading: its profile's subfields, subdivisions ($v $x $y $z) joined by --, closing punctuation dropped.
         private static string Label(string data, string codes, bool marc8)
         {
-            StringBuilder label = new StringBuilder();
+            char[] closing = { '.', ',', ';', ':', '/', ' ' };
+            string label = "";
             foreach (string subfield in data.Split(Records.Subfield).Skip(1).Where(s => s.Length > 1 && codes.IndexOf(s[0]) >= 0))
             {
                 if (label.Length > 0)
-                    label.Append("vxyz".IndexOf(subfield[0]) >= 0 ? "--" : " ");
-                label.Append(subfield.Substring(1).Trim().TrimEnd('.', ',', ';', ':', '/', ' '));
+                    label = "vxyz".IndexOf(subfield[0]) >= 0 ? label.TrimEnd(closing) + "--" : label + " ";
+                label += subfield.Substring(1).Trim();
             }
-            return marc8 ? Marc8.ToUnicode(label.ToString()) : label.ToString();
+            label = label.TrimEnd(closing);
+            return marc8 ? Marc8.ToUnicode(label) : label;
         }
 
         private static string Subfield(string data, char code)
