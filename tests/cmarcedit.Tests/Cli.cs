@@ -78,5 +78,5 @@ public class Cli : IDisposable
         return Encoding.Latin1.GetBytes(leader + directory + "\u001E").Concat(body).Append((byte)0x1D).ToArray();
     }
 
-    public void Dispose() => Directory.Delete(Dir, true);
+    public virtual void Dispose() => Directory.Delete(Dir, true);
 }
