@@ -79,15 +79,14 @@ namespace meedit60
                     char group = field[0][0], thesaurus = field[1][1];
                     if (label == "")
                         continue;
-                    if ((group == '1' || group == '7') && options.ContainsKey("LCID"))
+                    string thesaurusCode = heading.GetAttribute("source");
+                    bool name = group == '1' || group == '7';
+                    if (name && options.ContainsKey("LCID")
+                        || group == '6' && options.ContainsKey("AUTOSUBJECT") && (thesaurus == '0' && thesaurusCode == "" || thesaurus == '7' && thesaurusCode != "" && Subfield(field[1], '2') == thesaurusCode)
+                        || group == '3' && options.ContainsKey("F3xx"))
                         AddUri(field, services.IdLoc(vocabulary, label));
-                    if ((group == '1' || group == '7') && options.ContainsKey("VIAF"))
+                    if (name && options.ContainsKey("VIAF"))
                         AddUri(field, services.Viaf(label, (string)options["VIAFINDEX"]));
-                    if (group == '6' && options.ContainsKey("AUTOSUBJECT") && (thesaurus == '0' && heading.GetAttribute("source") == ""
-                        || thesaurus == '7' && heading.GetAttribute("source") != "" && Subfield(field[1], '2') == heading.GetAttribute("source")))
-                        AddUri(field, services.IdLoc(vocabulary, label));
-                    if (group == '3' && options.ContainsKey("F3xx"))
-                        AddUri(field, services.IdLoc(vocabulary, label));
                 }
                 if (options.ContainsKey("OCLCWORKID"))
                 {
