@@ -1119,8 +1119,7 @@ namespace cmarcedit
                         try
                         {
                             System.IO.File.Delete(sFileName);
-                            System.IO.File.Move(error, UserDataPath() + "valiatorlog" +
-                                System.DateTime.Now.Millisecond.ToString() + ".log");
+                            System.IO.File.Move(error, sFileName);
                             Console.WriteLine(sError1 + "Log file generated is " + fInfo.Length.ToString() +
                         "\nLog file can be found at: " + sFileName);
                         }
@@ -1135,8 +1134,7 @@ namespace cmarcedit
                     {
                         try
                         {
-                            System.IO.File.Move(error, UserDataPath() + "valiatorlog" +
-                                System.DateTime.Now.Millisecond.ToString() + ".log");
+                            System.IO.File.Move(error, sFileName);
                             Console.WriteLine(sError1 + "Log file generated is " + fInfo.Length.ToString() +
                         "\nLog file can be found at: " + sFileName);
                         }
