@@ -739,7 +739,7 @@ namespace cmarcedit
                 ProcessStartInfo start1 = new ProcessStartInfo();
                 string sLogFile = System.IO.Path.GetTempFileName();
                 start1.Arguments = "/task " + QuoteArgument(sTask) + " " + QuoteArgument(sSource) + " " + QuoteArgument(sDest) + " " + QuoteArgument(sLogFile);
-                start1.FileName = Directory.GetCurrentDirectory() + System.IO.Path.DirectorySeparatorChar + "MarcEdit.exe";
+                start1.FileName = AppPath() + "MarcEdit.exe";
 
 				System.Console.WriteLine(start1.FileName);
 				System.Console.WriteLine(start1.Arguments);
