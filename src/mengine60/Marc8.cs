@@ -21,7 +21,7 @@ namespace mengine60
             "E6 breve 0306", "E7 dot 0307", "E8 uml 0308", "E9 caron 030C", "EA ring 030A", "EB llig FE20",
             "EC rlig FE21", "ED rcommaa 0315", "EE dblac 030B", "EF candra 0310", "F0 cedil 0327", "F1 ogon 0328",
             "F2 dotb 0323", "F3 dbldotb 0324", "F4 ringb 0325", "F5 dblunder 0333", "F6 under 0332", "F7 commab 0326",
-            "F8 rcedil 031C", "F9 ltilde FE22", "FA rtilde FE23", "FE commaa 0313"
+            "F8 rcedil 031C", "F9 breveb 032E", "FA ldbltil FE22", "FB rdbltil FE23", "FE commaa 0313"
         };
 
         static readonly Dictionary<char, string> ByteToName = new Dictionary<char, string>();

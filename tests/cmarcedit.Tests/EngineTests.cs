@@ -49,6 +49,9 @@ public class EngineTests : Cli
         Write("utf8.mrc", Record('a', "24510\u001FaCafé über"));
         Run("-s utf8.mrc -d marc8.mrk -break -marc8");
         Assert.Contains("=245  10$aCaf{acute}e {uml}uber", Read("marc8.mrk"));
+        Write("marks.mrc", Record(' ', "24510\u001Fa\u00F9h \u00FAn\u00FBg"));
+        Run("-s marks.mrc -d marks.mrk -break -utf8");
+        Assert.Contains("=245  10$a\u1E2B n\uFE22g\uFE23", Read("marks.mrk"));
     }
 
     [Fact]
