@@ -25,8 +25,10 @@ namespace melinked_data
             {
                 return (HttpWebResponse)request.GetResponse();
             }
-            catch (WebException)
+            catch (WebException e)
             {
+                if (e.Response != null)
+                    e.Response.Close();
                 return null;
             }
         }
