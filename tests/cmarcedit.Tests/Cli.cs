@@ -51,9 +51,9 @@ public class Cli : IDisposable
     }
 
     // Runs cmarcedit.exe (or another build) with the arguments, separated by spaces, and what is typed at its prompts.
-    public string Run(string args, string input = "", string exe = null, string cwd = null)
+    public string Run(string args, string input = "", string exe = null)
     {
-        using Process process = Start(exe ?? Exe("cmarcedit"), args, cwd ?? Dir, Dir);
+        using Process process = Start(exe ?? Exe("cmarcedit"), args, Dir, Dir);
         process.StandardInput.Write(input);
         process.StandardInput.Close();
         string output = process.StandardOutput.ReadToEnd();
