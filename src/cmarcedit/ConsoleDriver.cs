@@ -515,8 +515,7 @@ namespace cmarcedit
                     {
                         iCount = -1;
                     }
-                    char x = System.IO.Path.DirectorySeparatorChar;
-                    string dirsep = x.ToString();
+                    string dirsep = System.IO.Path.DirectorySeparatorChar.ToString();
                     try
                     {
                         if (sSource.EndsWith(dirsep) == false)
@@ -532,22 +531,22 @@ namespace cmarcedit
                         return;
                     }
 
-                    string[] x1 = sDest.Split(";".ToCharArray());
+                    string[] sExtensions = sDest.Split(";".ToCharArray());
 
-                    foreach (string z1 in Directory.GetFiles(sSource))
+                    foreach (string sPath in Directory.GetFiles(sSource))
                     {
                         sFile = "";
-                        if (x1.Length == 1 && x1[0] == "")
+                        if (sExtensions.Length == 1 && sExtensions[0] == "")
                         {
-                            sFile = z1;
+                            sFile = sPath;
                         }
                         if (sFile.Length == 0)
                         {
-                            foreach (string y1 in x1)
+                            foreach (string sExtension in sExtensions)
                             {
-                                if (z1.ToLower().EndsWith(y1.ToLower()) == true)
+                                if (sPath.ToLower().EndsWith(sExtension.ToLower()) == true)
                                 {
-                                    sFile = z1;
+                                    sFile = sPath;
                                     break;
                                 }
                             }
@@ -557,7 +556,7 @@ namespace cmarcedit
 
                         if (sFile != "")
                         {
-                            sDestination = sSource + "processed_files" + dirsep + System.IO.Path.GetFileNameWithoutExtension(z1) + ".xml";
+                            sDestination = sSource + "processed_files" + dirsep + System.IO.Path.GetFileNameWithoutExtension(sPath) + ".xml";
                             iCount = iCount + oMnemonic.ReadMARCtoXML(ref sFile, ref sDestination, ref sXMLXSLT, false, out iError);
                         }
                     }
@@ -579,7 +578,7 @@ namespace cmarcedit
             }
             else if (sOperation == "xmltomarc")
             {
-                string sDestFile = "";
+                string sFile = "";
                 DateTime dtStart = DateTime.Now;
                 switch (iMarcMaker)
                 {
@@ -597,15 +596,14 @@ namespace cmarcedit
                 if (blnBatchProcess == true)
                 {
                     iCount = 0;
-                    string[] x = sDest.Split(";".ToCharArray());
+                    string[] sExtensions = sDest.Split(";".ToCharArray());
                     iError = 0;
                     if (Directory.Exists(sSource) == false)
                     {
                         iCount = -1;
                         return;
                     }
-                    char z = System.IO.Path.DirectorySeparatorChar;
-                    string dirsep = z.ToString();
+                    string dirsep = System.IO.Path.DirectorySeparatorChar.ToString();
                     try
                     {
                         if (sSource.EndsWith(dirsep) == false)
@@ -622,28 +620,28 @@ namespace cmarcedit
                     }
 
 
-                    foreach (string y in Directory.GetFiles(sSource))
+                    foreach (string sPath in Directory.GetFiles(sSource))
                     {
-                        sDestFile = "";
-                        if (x.Length == 1 && x[0] == "")
+                        sFile = "";
+                        if (sExtensions.Length == 1 && sExtensions[0] == "")
                         {
-                            sDestFile = y;
+                            sFile = sPath;
                         }
-                        if (sDestFile.Length == 0)
+                        if (sFile.Length == 0)
                         {
-                            foreach (string z1 in x)
+                            foreach (string sExtension in sExtensions)
                             {
-                                if (y.ToLower().EndsWith(z1.ToLower()) == true)
+                                if (sPath.ToLower().EndsWith(sExtension.ToLower()) == true)
                                 {
-                                    sDestFile = y;
+                                    sFile = sPath;
                                     break;
                                 }
                             }
                         }
-                        if (sDestFile != "")
+                        if (sFile != "")
                         {
-                            string sDestination = sSource + "processed_files" + dirsep + System.IO.Path.GetFileNameWithoutExtension(y) + ".mrc";
-                            iCount = iCount + oMnemonic.ReadXMLtoMARC(ref sDestFile, ref sDestination, ref sXMLXSLT, ref sRules, false, out iError, iMarcMaker);
+                            string sDestination = sSource + "processed_files" + dirsep + System.IO.Path.GetFileNameWithoutExtension(sPath) + ".mrc";
+                            iCount = iCount + oMnemonic.ReadXMLtoMARC(ref sFile, ref sDestination, ref sXMLXSLT, ref sRules, false, out iError, iMarcMaker);
                         }
                     }
                 }
