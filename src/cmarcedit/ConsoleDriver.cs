@@ -912,8 +912,7 @@ namespace cmarcedit
                     {
                         oBaseOptions["OCLCWORKID"] = true;
                         
-                        string x = sOption.Split(":".ToCharArray())[1];
-                        oBaseOptions["OCLCFIELD"] = x;
+                        oBaseOptions["OCLCFIELD"] = sOption.Split(":".ToCharArray())[1];
                     }
                     if (sOption.StartsWith("viaf") == true)
                     {
@@ -962,8 +961,8 @@ namespace cmarcedit
                     blnMarcData = true;
                     string strTemp = System.IO.Path.GetTempFileName();
                     strResultFile = System.IO.Path.GetTempFileName();
-                    int icount = 0;
-                    iCount = objMnemonic.ReadMarc(ref sSource, ref strTemp, out icount, 4);
+                    int iError1 = 0;
+                    iCount = objMnemonic.ReadMarc(ref sSource, ref strTemp, out iError1, 4);
                     if (iCount > 0)
                     {
                         sSource = strTemp;
@@ -1010,8 +1009,8 @@ namespace cmarcedit
                 {
                     if (sDest.ToLower().EndsWith(".mrk") == false)
                     {
-                        int icount1 = 0; 
-                        iCount = objMnemonic.ReadMnemonic(ref strResultFile, ref sDest, out icount1);
+                        int iError1 = 0; 
+                        iCount = objMnemonic.ReadMnemonic(ref strResultFile, ref sDest, out iError1);
                     }
                     else
                     {
@@ -1031,8 +1030,8 @@ namespace cmarcedit
                     {
                         strResultFile = System.IO.Path.GetTempFileName();
                         System.IO.File.Copy(sDest, strResultFile, true);
-                        int icount1 = 0;
-                        iCount = objMnemonic.ReadMnemonic(ref strResultFile, ref sDest, out icount1);
+                        int iError1 = 0;
+                        iCount = objMnemonic.ReadMnemonic(ref strResultFile, ref sDest, out iError1);
                         try
                         {
                             System.IO.File.Delete(strResultFile);
