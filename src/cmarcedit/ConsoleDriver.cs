@@ -779,10 +779,10 @@ namespace cmarcedit
 
                 if (sRules != "")
                 {
-                    bool bprint = IsMARC(sSource);
+                    bool blnMarcData = IsMARC(sSource);
                     marcvalidator.Validator objValidator = new marcvalidator.Validator();
                     int iCount1 = 0;
-                    string error = objValidator.Validate_Tags(sRules, sSource, bprint, out iCount1);
+                    string error = objValidator.Validate_Tags(sRules, sSource, blnMarcData, out iCount1);
                     if (File.Exists(error) == true)
                     {
                         try
@@ -799,9 +799,9 @@ namespace cmarcedit
                 }
                 else
                 {
-                    bool bprint = IsMARC(sSource);
+                    bool blnMarcData = IsMARC(sSource);
 
-                    if (bprint == true)
+                    if (blnMarcData == true)
                     {
                         marcvalidator.Validator oValidator = new marcvalidator.Validator();
                         string[] sFile = oValidator.CheckFile(sSource, blnCleanFile);
@@ -818,9 +818,9 @@ namespace cmarcedit
                             }
 
                             //read back file
-                            StreamReader sReadMe = new StreamReader(sFile[0], System.Text.Encoding.GetEncoding(1252), false);
-                            Console.WriteLine(sReadMe.ReadToEnd());
-                            sReadMe.Close();
+                            StreamReader oSR = new StreamReader(sFile[0], System.Text.Encoding.GetEncoding(1252), false);
+                            Console.WriteLine(oSR.ReadToEnd());
+                            oSR.Close();
                         }
                     }
                     else
@@ -1089,7 +1089,7 @@ namespace cmarcedit
             return sAppPath;
         }
 
-        private static void ReadMnemonicFile(String sSource, bool bprint = false)
+        private static void ReadMnemonicFile(String sSource, bool blnCleanFile = false)
         {
             if (File.Exists(sSource) == false)
                 Console.WriteLine("Unable to check file.");
@@ -1097,11 +1097,11 @@ namespace cmarcedit
             {
                 string error = "";
                 marcvalidator.Validator oValidate = new marcvalidator.Validator();
-                error = oValidate.ValidateMnemonic(sSource, bprint);
-                string sError1 = "";
-                if (bprint == true)
+                error = oValidate.ValidateMnemonic(sSource, blnCleanFile);
+                string sCleanedMessage = "";
+                if (blnCleanFile == true)
                 {
-                    sError1 = "File has been cleaned." + System.Environment.NewLine +
+                    sCleanedMessage = "File has been cleaned." + System.Environment.NewLine +
                                 "Cleaned File: " + sSource + "_clean_rev.mrk" + System.Environment.NewLine +
                                 "Error File: " + sSource + "_errors_rev.mrk" + System.Environment.NewLine +
                                 System.Environment.NewLine;
@@ -1117,12 +1117,12 @@ namespace cmarcedit
                         {
                             System.IO.File.Delete(sFileName);
                             System.IO.File.Move(error, sFileName);
-                            Console.WriteLine(sError1 + "Log file generated is " + fInfo.Length.ToString() +
+                            Console.WriteLine(sCleanedMessage + "Log file generated is " + fInfo.Length.ToString() +
                         "\nLog file can be found at: " + sFileName);
                         }
                         catch
                         {
-                            Console.WriteLine(sError1 + "Log file generated is " + fInfo.Length.ToString() +
+                            Console.WriteLine(sCleanedMessage + "Log file generated is " + fInfo.Length.ToString() +
                         "\nLog file can be found at: " + error);
 
                         }
@@ -1132,12 +1132,12 @@ namespace cmarcedit
                         try
                         {
                             System.IO.File.Move(error, sFileName);
-                            Console.WriteLine(sError1 + "Log file generated is " + fInfo.Length.ToString() +
+                            Console.WriteLine(sCleanedMessage + "Log file generated is " + fInfo.Length.ToString() +
                         "\nLog file can be found at: " + sFileName);
                         }
                         catch
                         {
-                            Console.WriteLine(sError1 + "Log file generated is " + fInfo.Length.ToString() +
+                            Console.WriteLine(sCleanedMessage + "Log file generated is " + fInfo.Length.ToString() +
                         "\nLog file can be found at: " + error);
                         }
                     }
@@ -1149,7 +1149,7 @@ namespace cmarcedit
                     StreamReader oSR = new StreamReader(error, System.Text.Encoding.GetEncoding(1252), false);
                     sContents = oSR.ReadToEnd();
                     oSR.Close();
-                    Console.WriteLine(sError1 + sContents);
+                    Console.WriteLine(sCleanedMessage + sContents);
                 }
             }
         }
